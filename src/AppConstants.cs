@@ -6,8 +6,9 @@ namespace GorevTakipSistemi.Mobile;
 /// </summary>
 public static class AppConstants
 {
-    /// <summary>Web sitenin production URL'i.</summary>
-    public const string WebAppBaseUrl = "https://tasks.app.example";
+    /// <summary>Web sitenin production URL'i (WEB_APP_BASE_URL ile değişir).</summary>
+    public static readonly string WebAppBaseUrl =
+        Environment.GetEnvironmentVariable("WEB_APP_BASE_URL") ?? "https://tasks.app.example";
 
     /// <summary>Android 13+ POST_NOTIFICATIONS ve lokal bildirim için kanal ID'si (MainActivity + MyFirebaseMessagingService aynı kanalı paylaşır).</summary>
     public const string NotificationChannelId = "gorev_etkinlik_channel";

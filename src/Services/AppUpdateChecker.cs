@@ -4,7 +4,7 @@ namespace GorevTakipSistemi.Mobile.Services;
 
 public class AppUpdateChecker
 {
-    private const string VersionCheckUrl = "https://tasks.app.example/api/app/version";
+    private static readonly string VersionCheckUrl = AppConstants.WebAppBaseUrl + "/api/app/version";
     private static readonly HttpClient Http = new() { Timeout = TimeSpan.FromSeconds(15) };
     private static readonly System.Text.Json.JsonSerializerOptions JsonOpts = new() { PropertyNameCaseInsensitive = true };
     private bool _checkedInThisRun;
