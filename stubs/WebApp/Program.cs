@@ -5,7 +5,6 @@ using System.Text.Json;
 Directory.SetCurrentDirectory(AppContext.BaseDirectory);
 var app = WebApplication.Create(args);
 var settings = app.Configuration;
-var tokens = new System.Collections.Concurrent.ConcurrentBag<string>();
 
 app.Use(async (context, next) =>
 {
@@ -22,7 +21,6 @@ app.MapGet("/Events/Upcoming", () =>
 app.MapPost("/api/notifications/register-token", (TokenRequest request) =>
 {
     if (string.IsNullOrEmpty(request.Token)) return Results.BadRequest();
-    tokens.Add(request.Token);
     Console.WriteLine($"site: token {request.Token} ({request.Platform})");
     return Results.Ok();
 });
