@@ -58,7 +58,7 @@ public class MainActivity : MauiAppCompatActivity
     private static void HandleDeepLink(Intent? intent)
     {
         var url = intent?.GetStringExtra("url");
-        if (!string.IsNullOrEmpty(url)) DeepLinkHolder.Push(url);
+        if (url?.StartsWith('/') == true) DeepLinkHolder.Push(url);
     }
 
     private void FetchFcmToken()

@@ -106,11 +106,13 @@ public class PushTests
         Assert.Equal(AppConstants.WebAppBaseUrl + "/Tasks/Details/7", Phone.WebView.Url);
     }
 
-    [Fact]
-    public void ColdStart_WithUrl_OpensTheLink()
+    [Theory]
+    [InlineData("/Events", "/Events")]
+    [InlineData("@localhost:5099", "")]
+    public void ColdStart_WithUrl_OpensTheLink(string url, string path)
     {
-        Phone.Start(new Intent().PutExtra("url", "/Events"));
-        Assert.Equal(AppConstants.WebAppBaseUrl + "/Events", Phone.WebView.Url);
+        Phone.Start(new Intent().PutExtra("url", url));
+        Assert.Equal(AppConstants.WebAppBaseUrl + path, Phone.WebView.Url);
     }
 
     [Fact]
