@@ -111,7 +111,7 @@ public partial class MainPage : ContentPage
 
     private async Task SyncEventsAsync()
     {
-        if (_waitingForEventData) return;
+        if (_waitingForEventData && (DateTime.Now - _lastSyncTime).TotalSeconds < SyncCooldownSeconds) return;
         _waitingForEventData = true;
         _lastSyncTime = DateTime.Now;
 

@@ -75,18 +75,18 @@ public class TokenAndReminderTests
     [Fact]
     public void Reminders_SkipPastAndFarEvents_AndSyncAtMostOnceAMinute()
     {
-        File.WriteAllText($"{Phone.SiteDir}/events.json", Events(2));
+        File.WriteAllText($"{Phone.SiteDir}/events.json", "[");
         Phone.Start();
-        Phone.WebView.EvaluateJavascript($"sessionStorage.setItem('_mobileEvents', {JsonSerializer.Serialize(Events(-1, 29, 31))})");
-        Phone.Go("gorevapp://events-ready");
-        Assert.Equal([103, 130], Device.Scheduled.Keys.Order());
-
-        Device.Scheduled.Clear();
+        File.WriteAllText($"{Phone.SiteDir}/events.json", Events(2));
         Phone.Go("/Tasks");
         Assert.Empty(Device.Scheduled);
         typeof(MainPage).GetField("_lastSyncTime", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(Phone.Page, DateTime.Now.AddSeconds(-61));
         Phone.Go("/Home");
         Assert.Equal([103], Device.Scheduled.Keys);
+
+        Phone.WebView.EvaluateJavascript($"sessionStorage.setItem('_mobileEvents', {JsonSerializer.Serialize(Events(-1, 29, 31))})");
+        Phone.Go("gorevapp://events-ready");
+        Assert.Equal([103, 130], Device.Scheduled.Keys.Order());
     }
 }
 
