@@ -1,6 +1,5 @@
 using System.Reflection;
 using Android.Content;
-using GorevTakipSistemi.Mobile.Platforms.Android;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -20,7 +19,6 @@ public static class Phone
         Device.Accept = accept;
         Device.Shade.Clear();
         Device.Scheduled.Clear();
-        DeepLinkHolder.Consume();
         Device.Install(Device.Pack(manifest ?? "AndroidManifest.xml", "debug.cert"), typeof(MainApplication).Assembly);
         Run(() => Device.Launch(intent));
     }

@@ -7,7 +7,7 @@ public static class DeepLinkHolder
 
     public static void Push(string url)
     {
-        _pending = url;
+        _pending = UrlReceived is null ? url : null;
         UrlReceived?.Invoke(url);
     }
 
