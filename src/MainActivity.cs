@@ -32,11 +32,11 @@ public class MainActivity : MauiAppCompatActivity
         {
             new()
             {
-                Id = "gorev_etkinlik_channel",
-                Name = "Etkinlik Hatırlatmaları",
+                Id = AppConstants.NotificationChannelId,
+                Name = AppConstants.NotificationChannelName,
                 Description = "Görev etkinlikleri için hatırlatma bildirimleri",
                 Importance = AndroidImportance.High,
-                Sound = "notification_sound",
+                Sound = AppConstants.NotificationSound,
                 EnableSound = true,
                 EnableVibration = true,
                 EnableLights = true,

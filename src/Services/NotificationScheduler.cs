@@ -36,7 +36,7 @@ public class NotificationScheduler
                         ? "Etkinliğiniz başlamak üzere."
                         : evt.Aciklama,
                     CategoryType = NotificationCategoryType.Reminder,
-                    Sound = "notification_sound",
+                    Sound = AppConstants.NotificationSound,
                     Schedule = new NotificationRequestSchedule
                     {
                         NotifyTime = evt.BaslangicTarihi,

@@ -10,7 +10,7 @@ namespace GorevTakipSistemi.Mobile.Platforms.Android;
 [IntentFilter(new[] { "com.google.firebase.MESSAGING_EVENT" })]
 public class MyFirebaseMessagingService : FirebaseMessagingService
 {
-    public const string ChannelId = "gorev_etkinlik_channel";
+    public const string ChannelId = AppConstants.NotificationChannelId;
     public const string ChannelName = "Etkinlik & Bildirimler";
 
     public override void OnMessageReceived(RemoteMessage message)
