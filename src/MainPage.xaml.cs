@@ -86,7 +86,6 @@ public partial class MainPage : ContentPage
   }} catch(e) {{ /* sessiz */ }}
 }})();";
         try { await AppWebView.EvaluateJavaScriptAsync(js); } catch { }
-        await Task.CompletedTask;
     }
 
     private void OnNavigating(object? sender, WebNavigatingEventArgs e)
