@@ -26,7 +26,7 @@ public class NotificationScheduler
                 if (evt.BaslangicTarihi <= now) continue; // geçmiş etkinlikler atla
                 if (evt.BaslangicTarihi > now.AddDays(30)) continue; // max 30 gün ileri
 
-                var notificationId = Math.Abs(evt.EventId % 2147483646) + 1;
+                var notificationId = Math.Abs(evt.EventId % (int.MaxValue - 1)) + 1;
 
                 var request = new NotificationRequest
                 {
